@@ -122,7 +122,7 @@ namespace Caldato.Sentinel
 
         public Guid SessionId { get; private set; } = Guid.Empty;
 
-        public bool IsLogin { get => SessionId == Guid.Empty; }
+        public bool IsLogin { get => SessionId != Guid.Empty; }
 
 
         /// <summary>
