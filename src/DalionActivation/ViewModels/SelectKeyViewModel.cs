@@ -111,6 +111,11 @@ namespace Caldato.DalionActivation.ViewModels
             SelectedKey = null;
             var keys = (await _getKeys()).OrderBy(f => f.Number).ToList();
 
+            // A reload that overlapped this one may have filled the list and chosen a key
+            // meanwhile; both are reset again so that only this reload's keys are shown.
+            Keys.Clear();
+            SelectedKey = null;
+
             // отображаем аппаратные ключи
             if (SelectedTabItem == "Аппаратные ключи")
             {
