@@ -60,7 +60,8 @@ namespace Caldato.DalionActivation.ViewModels
             string result = string.Empty;
 
             // An empty machine name makes OpenRemoteBaseKey open the local machine's hive.
-            using (RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey regKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in regKey.GetSubKeyNames())
                 {
@@ -112,9 +113,11 @@ namespace Caldato.DalionActivation.ViewModels
                                 {
                                     result += string.Format("  {0}  {1}\n", subKeyName, name);
                                 }
+                                subKey.Close();
                             }
                             
                         }
+                        versionKey.Close();
                     }
                 }
             }
