@@ -82,9 +82,9 @@ namespace Caldato.DalionActivation.ViewModels
                 Key key = selectedKey.Key;
 
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-                // For key 12345 the name is "12345-" plus a yyyyMMddhhmmss stamp plus ".c2v". "hh"
-                // is the 12-hour clock and carries no AM/PM marker.
-                dlg.FileName = string.Format("{0}-{1}.c2v", (key.IsNewKey() ? "newkey" : key.Number.ToString()), DateTime.Now.ToString("yyyyMMddhhmmss"));
+                // For key 12345 the name is "12345-" plus a yyyyMMddHHmmss stamp (24-hour clock)
+                // plus ".c2v".
+                dlg.FileName = string.Format("{0}-{1}.c2v", (key.IsNewKey() ? "newkey" : key.Number.ToString()), DateTime.Now.ToString("yyyyMMddHHmmss"));
                 dlg.Filter = "C2V файл (*.C2V)|*.C2V";
                 dlg.AddExtension = true;
                 dlg.DefaultExt = "C2V";

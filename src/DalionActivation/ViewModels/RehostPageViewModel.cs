@@ -140,7 +140,7 @@ namespace Caldato.DalionActivation.ViewModels
                     {
                         FileName = string.Format("{0}-{1}.h2h",
                         realKey.IsNewKey() ? "newkey" : realKey.Number.ToString(),
-                        DateTime.Now.ToString("yyyyMMddhhmmss")),
+                        DateTime.Now.ToString("yyyyMMddHHmmss")),
                         Filter = "H2H файл (*.H2H)|*.H2H",
                         AddExtension = true,
                         DefaultExt = "H2H"
