@@ -63,7 +63,7 @@ namespace Caldato.DalionActivation.ViewModels
                 // формируем файл запроса
                 var saveFileDialog = new Microsoft.Win32.SaveFileDialog()
                 {
-                    FileName = string.Format(@"D:\{0}.id", lmHostIdResult.HostName),
+                    FileName = string.Format("{0}.id", lmHostIdResult.HostName),
                     Filter = "ID файл (*.ID)|*.ID",
                     AddExtension = true,
                     DefaultExt = "ID"
