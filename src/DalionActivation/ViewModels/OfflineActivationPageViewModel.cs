@@ -36,8 +36,8 @@ namespace Caldato.DalionActivation.ViewModels
 
         private void ShowSelectOfflineAction()
         {
-            NavigteBackVisibility = Visibility.Hidden;
-            NavigteNextVisibility = Visibility.Hidden;
+            NavigateBackVisibility = Visibility.Hidden;
+            NavigateNextVisibility = Visibility.Hidden;
 
             var child = new SelectOfflineActionViewModel(ShowSelectKesy, ApplyV2C);
             ActivateItem(child);
@@ -45,15 +45,15 @@ namespace Caldato.DalionActivation.ViewModels
 
         private void ShowSelectKesy()
         {
-            NavigteBackLabel = "Назад";
-            NavigteBackVisibility = Visibility.Visible;
-            NavigteBackAction = () => {
+            NavigateBackLabel = "Назад";
+            NavigateBackVisibility = Visibility.Visible;
+            NavigateBackAction = () => {
                 ShowSelectOfflineAction();
             };            
 
-            NavigteNextLabel = "Создать C2V файл";
-            NavigteNextVisibility = Visibility.Visible;
-            NavigteNextAction = () => {
+            NavigateNextLabel = "Создать C2V файл";
+            NavigateNextVisibility = Visibility.Visible;
+            NavigateNextAction = () => {
                 CreateC2V();
             };
 

@@ -50,10 +50,10 @@ namespace Caldato.DalionActivation.ViewModels
 
         private void ShowActivationCode()
         {
-            NavigteBackVisibility = Visibility.Hidden;
-            NavigteNextLabel = "Далее";
-            NavigteNextVisibility = Visibility.Visible;
-            NavigteNextAction = () =>
+            NavigateBackVisibility = Visibility.Hidden;
+            NavigateNextLabel = "Далее";
+            NavigateNextVisibility = Visibility.Visible;
+            NavigateNextAction = () =>
             {
                 ShowSelectKesy();
             };
@@ -82,16 +82,16 @@ namespace Caldato.DalionActivation.ViewModels
             _activationCode = actCode.ActivationKey;
 
            
-            NavigteBackLabel = "Назад";
-            NavigteBackVisibility = Visibility.Visible;
-            NavigteBackAction = () =>
+            NavigateBackLabel = "Назад";
+            NavigateBackVisibility = Visibility.Visible;
+            NavigateBackAction = () =>
             {
                 ShowActivationCode();
             };
 
-            NavigteNextLabel = "Активировать";
-            NavigteNextVisibility = Visibility.Visible;
-            NavigteNextAction = () =>
+            NavigateNextLabel = "Активировать";
+            NavigateNextVisibility = Visibility.Visible;
+            NavigateNextAction = () =>
             {
                 ActivateAsync();
             };

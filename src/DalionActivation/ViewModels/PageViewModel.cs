@@ -15,13 +15,13 @@ namespace Caldato.DalionActivation.ViewModels
         private readonly IWindowManager _windowManager;
         private readonly Notifier _notifier;
 
-        private System.Action _navigteNextAction;
-        private System.Action _navigteBackAction;        
+        private System.Action _navigateNextAction;
+        private System.Action _navigateBackAction;        
 
-        private Visibility _navigteNextVisibility;
-        private string _navigteNextLabel;
-        private Visibility _navigteBackVisibility;
-        private string _navigteBackLabel;
+        private Visibility _navigateNextVisibility;
+        private string _navigateNextLabel;
+        private Visibility _navigateBackVisibility;
+        private string _navigateBackLabel;
 
         private bool _isBusy;
         /// <summary>
@@ -35,142 +35,142 @@ namespace Caldato.DalionActivation.ViewModels
            
             DisplayName = "Заголовок страницы";            
 
-            NavigteNextLabel = "Далее";
-            NavigteBackLabel = "Назад";
+            NavigateNextLabel = "Далее";
+            NavigateBackLabel = "Назад";
 
-            NavigteBackVisibility = Visibility.Collapsed;
-            NavigteNextVisibility = Visibility.Collapsed;
+            NavigateBackVisibility = Visibility.Collapsed;
+            NavigateNextVisibility = Visibility.Collapsed;
         }
 
-        public System.Action NavigteNextAction
+        public System.Action NavigateNextAction
         {
             get
             {
-                return _navigteNextAction;
+                return _navigateNextAction;
             }
             set
             {
-                // Every change also re-raises CanNavigteNext, which is true only while an action
-                // is set. Under Caliburn.Micro's Can-prefix convention it guards NavigteNext.
-                if(_navigteNextAction != value)
+                // Every change also re-raises CanNavigateNext, which is true only while an action
+                // is set. Under Caliburn.Micro's Can-prefix convention it guards NavigateNext.
+                if(_navigateNextAction != value)
                 {
-                    _navigteNextAction = value;
-                    NotifyOfPropertyChange(() => NavigteNextAction);
-                    NotifyOfPropertyChange(() => CanNavigteNext);
+                    _navigateNextAction = value;
+                    NotifyOfPropertyChange(() => NavigateNextAction);
+                    NotifyOfPropertyChange(() => CanNavigateNext);
                 }
             }
         }
 
-        public System.Action NavigteBackAction
+        public System.Action NavigateBackAction
         {
             get
             {
-                return _navigteBackAction;
+                return _navigateBackAction;
             }
             set
             {
-                // Every change also re-raises CanNavigteBack, which is true only while an action
+                // Every change also re-raises CanNavigateBack, which is true only while an action
                 // is set.
-                if (_navigteBackAction != value)
+                if (_navigateBackAction != value)
                 {
-                    _navigteBackAction = value;
-                    NotifyOfPropertyChange(() => NavigteBackAction);
-                    NotifyOfPropertyChange(() => CanNavigteBack);
+                    _navigateBackAction = value;
+                    NotifyOfPropertyChange(() => NavigateBackAction);
+                    NotifyOfPropertyChange(() => CanNavigateBack);
                 }
             }
         }
 
-        public Visibility NavigteNextVisibility
+        public Visibility NavigateNextVisibility
         {
             get
             {
-                return _navigteNextVisibility;
+                return _navigateNextVisibility;
             }
             set
             {
-                if (_navigteNextVisibility != value)
+                if (_navigateNextVisibility != value)
                 {
-                    _navigteNextVisibility = value;
-                    NotifyOfPropertyChange(() => NavigteNextVisibility);                    
+                    _navigateNextVisibility = value;
+                    NotifyOfPropertyChange(() => NavigateNextVisibility);                    
                 }
             }
         }
 
-        public string NavigteNextLabel
+        public string NavigateNextLabel
         {
             get
             {
-                return _navigteNextLabel;
+                return _navigateNextLabel;
             }
             set
             {
-                if (_navigteNextLabel != value)
+                if (_navigateNextLabel != value)
                 {
-                    _navigteNextLabel = value;
-                    NotifyOfPropertyChange(() => NavigteNextLabel);
+                    _navigateNextLabel = value;
+                    NotifyOfPropertyChange(() => NavigateNextLabel);
                 }
             }
         }
 
-        public Visibility NavigteBackVisibility
+        public Visibility NavigateBackVisibility
         {
             get
             {
-                return _navigteBackVisibility;
+                return _navigateBackVisibility;
             }
             set
             {
-                if (_navigteBackVisibility != value)
+                if (_navigateBackVisibility != value)
                 {
-                    _navigteBackVisibility = value;
-                    NotifyOfPropertyChange(() => NavigteBackVisibility);                    
+                    _navigateBackVisibility = value;
+                    NotifyOfPropertyChange(() => NavigateBackVisibility);                    
                 }
             }
         }
 
-        public string NavigteBackLabel
+        public string NavigateBackLabel
         {
             get
             {
-                return _navigteBackLabel;
+                return _navigateBackLabel;
             }
             set
             {
-                if (_navigteBackLabel != value)
+                if (_navigateBackLabel != value)
                 {
-                    _navigteBackLabel = value;
-                    NotifyOfPropertyChange(() => NavigteBackLabel);
+                    _navigateBackLabel = value;
+                    NotifyOfPropertyChange(() => NavigateBackLabel);
                 }
             }
         }        
 
-        public bool CanNavigteNext
+        public bool CanNavigateNext
         {
             get
             {
-                return NavigteNextAction != null;
+                return NavigateNextAction != null;
             }
         }
 
-        public bool CanNavigteBack
+        public bool CanNavigateBack
         {
             get
             {
-                return NavigteBackAction != null;
+                return NavigateBackAction != null;
             }
         }
 
         /// <summary>
         /// Does nothing when no action is set.
         /// </summary>
-        public void NavigteNext()
+        public void NavigateNext()
         {
-            NavigteNextAction?.Invoke();
+            NavigateNextAction?.Invoke();
         }
 
-        public void NavigteBack()
+        public void NavigateBack()
         {
-            NavigteBackAction?.Invoke();
+            NavigateBackAction?.Invoke();
         }
 
         public bool IsContentEnabled

@@ -31,16 +31,16 @@ namespace Caldato.DalionActivation.ViewModels
         }
         private void ShowSelectRehostAction()
         {
-            NavigteBackLabel = "Назад";
+            NavigateBackLabel = "Назад";
             // Both buttons start hidden because the action list is the entry point.
-            NavigteBackVisibility = Visibility.Hidden;
-            NavigteBackAction = () =>
+            NavigateBackVisibility = Visibility.Hidden;
+            NavigateBackAction = () =>
             {
                 ShowSelectRehostAction();
             };
-            NavigteNextLabel = "Далее";
-            NavigteNextVisibility = Visibility.Hidden;
-            NavigteNextAction = () =>
+            NavigateNextLabel = "Далее";
+            NavigateNextVisibility = Visibility.Hidden;
+            NavigateNextAction = () =>
             {
                 CreateH2H();
             };
@@ -88,15 +88,15 @@ namespace Caldato.DalionActivation.ViewModels
         /// </summary>
         private async void ShowSelectKesy()
         {
-            NavigteBackLabel = "Назад";
-            NavigteBackVisibility = Visibility.Visible;
-            NavigteBackAction = () =>
+            NavigateBackLabel = "Назад";
+            NavigateBackVisibility = Visibility.Visible;
+            NavigateBackAction = () =>
             {
                 ShowSelectRehostAction();
             };
-            NavigteNextLabel = "Создать файл";
-            NavigteNextVisibility = Visibility.Visible;
-            NavigteNextAction = () =>
+            NavigateNextLabel = "Создать файл";
+            NavigateNextVisibility = Visibility.Visible;
+            NavigateNextAction = () =>
             {
                 CreateH2H();
             };

@@ -38,11 +38,11 @@ namespace Caldato.DalionActivation.ViewModels
         /// </summary>
         private void ShowSelectKesy()
         {
-            NavigteBackLabel = "Назад";
-            NavigteBackVisibility = System.Windows.Visibility.Hidden;
-            NavigteNextLabel = "Обновить";
-            NavigteNextVisibility = System.Windows.Visibility.Visible;
-            NavigteNextAction = () =>
+            NavigateBackLabel = "Назад";
+            NavigateBackVisibility = System.Windows.Visibility.Hidden;
+            NavigateNextLabel = "Обновить";
+            NavigateNextVisibility = System.Windows.Visibility.Visible;
+            NavigateNextAction = () =>
             {
                 UpdateKeyAsync();
             };
