@@ -153,7 +153,7 @@ namespace Caldato.Sentinel
             // Uses PUT and expects 201 Created. Any other status, 200 included, is reported as a
             // failure.
             var response = await _client.PutAsync(CustomerRequestUri, CreateCreateCustomerHttpContent(customer));
-            return await CreateCustomeResultAsync(response);
+            return await CreateCustomerResultAsync(response);
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace Caldato.Sentinel
             return Result.Success;
         }
 
-        private async Task<Result> CreateCustomeResultAsync(HttpResponseMessage response)
+        private async Task<Result> CreateCustomerResultAsync(HttpResponseMessage response)
         {
             if (response.StatusCode != System.Net.HttpStatusCode.Created)
             {

@@ -246,7 +246,7 @@ namespace Caldato.Sentinel
         /// <summary>
         /// Перенос лицензии ключа keyId на компьютер, чей ID файл передан в id
         /// </summary>
-        public Task<LmH2HResult> GeH2HAsync(string id, ulong keyId) => Task.Run(() =>
+        public Task<LmH2HResult> GetH2HAsync(string id, ulong keyId) => Task.Run(() =>
         {
             string info = null;
             var status = Hasp.Transfer($"<rehost><hasp id=\"{keyId}\" /></rehost>", KeyScope(keyId), _vendorCode.Code, id, ref info);

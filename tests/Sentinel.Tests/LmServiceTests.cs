@@ -67,7 +67,7 @@ namespace Caldato.Sentinel.Tests
         public async Task UpdateAndTransferAreRefusedWithTheStatusText()
         {
             var update = await _lmService.UpdateAsync("<hasp_info />");
-            var transfer = await _lmService.GeH2HAsync("<location />", 400);
+            var transfer = await _lmService.GetH2HAsync("<location />", 400);
 
             Assert.Equal("Ошибка: Менеджер лицензий вернул ошибку InvalidUpdateData", update.ToString());
             Assert.Equal("Ошибка: Менеджер лицензий вернул ошибку RehostNotAllowed", transfer.ToString());

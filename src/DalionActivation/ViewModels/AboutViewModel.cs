@@ -13,7 +13,7 @@ namespace Caldato.DalionActivation.ViewModels
         public string HaspLicenseManagerVersion { get; set; }
         public string HaspApiVersion { get; set; }
         public string AdminAddress { get; set; }
-        public string TelephonNumber { get; set; }
+        public string TelephoneNumber { get; set; }
         /// <summary>
         /// Opens the url through the shell. Null or empty urls are ignored, and launch failures are
         /// shown to the user instead of thrown.

@@ -39,11 +39,11 @@ namespace Caldato.DalionActivation.ViewModels
             NavigateBackVisibility = Visibility.Hidden;
             NavigateNextVisibility = Visibility.Hidden;
 
-            var child = new SelectOfflineActionViewModel(ShowSelectKesy, ApplyV2C);
+            var child = new SelectOfflineActionViewModel(ShowSelectKeys, ApplyV2C);
             ActivateItem(child);
         }        
 
-        private void ShowSelectKesy()
+        private void ShowSelectKeys()
         {
             NavigateBackLabel = "Назад";
             NavigateBackVisibility = Visibility.Visible;
@@ -72,7 +72,7 @@ namespace Caldato.DalionActivation.ViewModels
             try
             {              
                 // This cast holds only while SelectKeyViewModel is the active child.
-                // ShowSelectKesy sets that up before it assigns this action.
+                // ShowSelectKeys sets that up before it assigns this action.
                 KeyViewModel selectedKey = (ActiveItem as SelectKeyViewModel).SelectedKey;
                 if (selectedKey == null)
                 {

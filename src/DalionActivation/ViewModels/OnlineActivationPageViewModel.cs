@@ -20,7 +20,7 @@ namespace Caldato.DalionActivation.ViewModels
         /// These are kept across steps so that Back refills the code form. They are cleared only
         /// after a successful activation.
         /// </summary>
-        private string _productNamber;
+        private string _productNumber;
         private string _activationCode;
 
         public OnlineActivationPageViewModel()
@@ -55,19 +55,19 @@ namespace Caldato.DalionActivation.ViewModels
             NavigateNextVisibility = Visibility.Visible;
             NavigateNextAction = () =>
             {
-                ShowSelectKesy();
+                ShowSelectKeys();
             };
             
             var child = new ActivationCodeViewModel()
             {
-                ProductNumber = _productNamber,
+                ProductNumber = _productNumber,
                 ActivationKey = _activationCode
             };
             
             ActivateItem(child);
         }
 
-        private void ShowSelectKesy()
+        private void ShowSelectKeys()
         {
             var actCode = ActiveItem as ActivationCodeViewModel;
             // Validate fills Error. Any text other than empty keeps the user on this step and
@@ -78,7 +78,7 @@ namespace Caldato.DalionActivation.ViewModels
                 return;
             }
 
-            _productNamber = actCode.ProductNumber;
+            _productNumber = actCode.ProductNumber;
             _activationCode = actCode.ActivationKey;
 
            
@@ -177,7 +177,7 @@ namespace Caldato.DalionActivation.ViewModels
                 }
 
                 // Отправка данных о устройстве на сервер лицензирования
-                result = await _emsProxyService.Activate(new ProductKey(Guid.Parse(_activationCode)), ulong.Parse(_productNamber), C2V);
+                result = await _emsProxyService.Activate(new ProductKey(Guid.Parse(_activationCode)), ulong.Parse(_productNumber), C2V);
                 EnsureResult(result);
 
                 var V2C = (result as EmsProxyActivationResult).V2C;
@@ -200,7 +200,7 @@ namespace Caldato.DalionActivation.ViewModels
 
                 // Cleared so the next visit to the code form starts empty.
                 _activationCode = string.Empty;
-                _productNamber = string.Empty;
+                _productNumber = string.Empty;
 
                 (ActiveItem as SelectKeyViewModel).RefreshKeysAsync();
             }            

@@ -48,7 +48,7 @@ namespace Caldato.DalionActivation.ViewModels
             // pressed there.
             ActivateItem(new SelectRehostActionViewModel(
                 createId : CreateId,
-                createH2H : ShowSelectKesy,
+                createH2H : ShowSelectKeys,
                 applyH2H : ApplyH2H));
         }
         private async void CreateId()
@@ -86,7 +86,7 @@ namespace Caldato.DalionActivation.ViewModels
         /// <summary>
         /// Only software keys are offered for transfer, without the new-key placeholder.
         /// </summary>
-        private async void ShowSelectKesy()
+        private async void ShowSelectKeys()
         {
             NavigateBackLabel = "Назад";
             NavigateBackVisibility = Visibility.Visible;
@@ -150,7 +150,7 @@ namespace Caldato.DalionActivation.ViewModels
                     {
                         // Transfer data is requested only after both dialogs are confirmed.
                         // Cancelling either one does nothing.
-                        var result = await _lmService.GeH2HAsync(id, realKey.Number);
+                        var result = await _lmService.GetH2HAsync(id, realKey.Number);
                         EnsureResult(result);
                         var lmH2HResult = result as LmH2HResult;
                         File.WriteAllText(saveFileDialog.FileName, lmH2HResult.H2H);

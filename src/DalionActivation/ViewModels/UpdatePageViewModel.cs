@@ -26,7 +26,7 @@ namespace Caldato.DalionActivation.ViewModels
         {
             base.OnActivate();
             
-            ShowSelectKesy();
+            ShowSelectKeys();
         }
         protected override void OnDeactivate(bool close)
         {
@@ -36,7 +36,7 @@ namespace Caldato.DalionActivation.ViewModels
         /// <summary>
         /// Hardware keys are listed too. Back is hidden because this is the only step.
         /// </summary>
-        private void ShowSelectKesy()
+        private void ShowSelectKeys()
         {
             NavigateBackLabel = "Назад";
             NavigateBackVisibility = System.Windows.Visibility.Hidden;
