@@ -15,11 +15,11 @@ namespace Caldato.DalionActivation.ViewModels
             DisplayName = null;
         }
 
-        protected override async void OnActivate()
+        protected override void OnActivate()
         {
             base.OnActivate();
 
-            ActivateItem(new HomeViewModel { });
+            ActivateItem(new HomeViewModel());
         }
     }
 }

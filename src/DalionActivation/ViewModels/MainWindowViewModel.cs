@@ -15,30 +15,18 @@ namespace Caldato.DalionActivation.ViewModels
     {
         public MainWindowViewModel()
         {
-            DisplayName = string.Format("Утилита лицензирования Далион");
+            DisplayName = "Утилита лицензирования Далион";
 
             // HomePageViewModel must stay last, because OnActivate opens Items[Count - 1].
             Items.AddRange(new List<PageViewModel>()
             {                                              
-                new OnlineActivationPageViewModel
-                {                    
-                },
-                new RehostPageViewModel
-                {                    
-                },
-                new UpdatePageViewModel
-                {                    
-                },               
-                new OfflineActivationPageViewModel
-                {                    
-                },
-                new AboutPageViewModel
-                {                    
-                },
+                new OnlineActivationPageViewModel(),
+                new RehostPageViewModel(),
+                new UpdatePageViewModel(),
+                new OfflineActivationPageViewModel(),
+                new AboutPageViewModel(),
 
-                new HomePageViewModel
-                {                    
-                },
+                new HomePageViewModel(),
             });
 
         }

@@ -57,13 +57,12 @@ namespace Caldato.DalionActivation.ViewModels
             try
             {
                 var result = await _lmService.GetHostIdAsync();
-                // Throws on a failed result, so the cast below runs only after success.
+                // Throws on a failed result, so the file below is written only after success.
                 EnsureResult(result);
-                var lmHostIdResult = result as LmHostIdResult;
                 // формируем файл запроса
                 var saveFileDialog = new Microsoft.Win32.SaveFileDialog()
                 {
-                    FileName = string.Format("{0}.id", lmHostIdResult.HostName),
+                    FileName = string.Format("{0}.id", result.HostName),
                     Filter = "ID файл (*.ID)|*.ID",
                     AddExtension = true,
                     DefaultExt = "ID"
@@ -71,7 +70,7 @@ namespace Caldato.DalionActivation.ViewModels
                 var showResult = saveFileDialog.ShowDialog();
                 if (showResult == true)
                 {
-                    File.WriteAllText(saveFileDialog.FileName, lmHostIdResult.HostId);
+                    File.WriteAllText(saveFileDialog.FileName, result.HostId);
                     ShowSuccessMessage(string.Format("ID файл сформирован: {0}", saveFileDialog.FileName));
                 }
             }
@@ -86,7 +85,7 @@ namespace Caldato.DalionActivation.ViewModels
         /// <summary>
         /// Only software keys are offered for transfer, without the new-key placeholder.
         /// </summary>
-        private async void ShowSelectKeys()
+        private void ShowSelectKeys()
         {
             NavigateBackLabel = "Назад";
             NavigateBackVisibility = Visibility.Visible;
@@ -152,8 +151,7 @@ namespace Caldato.DalionActivation.ViewModels
                         // Cancelling either one does nothing.
                         var result = await _lmService.GetH2HAsync(id, realKey.Number);
                         EnsureResult(result);
-                        var lmH2HResult = result as LmH2HResult;
-                        File.WriteAllText(saveFileDialog.FileName, lmH2HResult.H2H);
+                        File.WriteAllText(saveFileDialog.FileName, result.H2H);
                         ShowSuccessMessage(string.Format("Файл переноса сформирован: {0}.", saveFileDialog.FileName));
                         // Returns to the action list only after a file is written. On error the
                         // key list stays open.
