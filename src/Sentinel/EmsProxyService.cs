@@ -61,22 +61,18 @@ namespace Caldato.Sentinel
         {
             // Removes the charset parameter so Content-Type is plain application/xml. The body is
             // still encoded as UTF-8.
-            var content = new StringContent(c2v, Encoding.UTF8, "application/xml")
+            return new StringContent(c2v, Encoding.UTF8, "application/xml")
             {
                 Headers = { ContentType = { CharSet = null } }
             };
-
-            return content;
         }
 
         private HttpContent CreateUpdateHttpContent(string c2v)
         {
-            var content = new StringContent(c2v, Encoding.UTF8, "application/xml")
+            return new StringContent(c2v, Encoding.UTF8, "application/xml")
             {
                 Headers = { ContentType = { CharSet = null } }
             };
-
-            return content;
         }
 
         /// <summary>

@@ -247,9 +247,7 @@ namespace Caldato.Sentinel
         /// </summary>
         private HttpContent CreateActivationTargetHttpContent(string c2v)
         {
-            var content = new StringContent(c2v, Encoding.UTF8, "application/xml");
-
-            return content;
+            return new StringContent(c2v, Encoding.UTF8, "application/xml");
         }
 
         // LOGIN

@@ -130,14 +130,12 @@ namespace Caldato.DalionActivation.ViewModels
         /// </summary>
         private static string GetHaspApiVersion()
         {
-            var lmService = IoC.Get<LmService>();
-            return lmService.GetApiVersion();
+            return IoC.Get<LmService>().GetApiVersion();
         }
 
         private static string GetHaspLicenseManagerVersion()
         {
-            var lmService = IoC.Get<LmService>();
-            return lmService.GetLmVersion();
+            return IoC.Get<LmService>().GetLmVersion();
         }
     }
 }
